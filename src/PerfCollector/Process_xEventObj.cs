@@ -176,78 +176,73 @@ namespace TelteFen.Tools.PerfCollector
                 // a string.
                 rw[cColumnDefinition.CaptureDateTime] = CaptureDate;
                 rw[cColumnDefinition.SQLServerName] = s.SQLServerName;
-                // Blked_* columns are filled from the blockingprocess element and Blking_* columns
-                // from blockedprocess. Readers should map the columns by this code, not by their
-                // names.
-                rw[cBlkedProcRptFromXML.Blked_ProcID] = blockRpt.blockedprocessreport.blockingprocess.process.id;
-                rw[cBlkedProcRptFromXML.Blked_TaskPriority] = blockRpt.blockedprocessreport.blockingprocess.process.taskpriority;
-                rw[cBlkedProcRptFromXML.Blked_LogUsed] = blockRpt.blockedprocessreport.blockingprocess.process.logused;
-                rw[cBlkedProcRptFromXML.Blked_WaitResource] = blockRpt.blockedprocessreport.blockingprocess.process.waitresource;
-                rw[cBlkedProcRptFromXML.Blked_WaitTime] = blockRpt.blockedprocessreport.blockingprocess.process.waittime;
-                rw[cBlkedProcRptFromXML.Blked_OwnerID] = blockRpt.blockedprocessreport.blockingprocess.process.ownerId;
-                rw[cBlkedProcRptFromXML.Blked_TransactionName] = blockRpt.blockedprocessreport.blockingprocess.process.transactionname;
-                rw[cBlkedProcRptFromXML.Blked_LastTranStarted] = blockRpt.blockedprocessreport.blockingprocess.process.lasttranstarted;
-                rw[cBlkedProcRptFromXML.Blked_XDES] = blockRpt.blockedprocessreport.blockingprocess.process.XDES;
-                rw[cBlkedProcRptFromXML.Blked_LockMode] = blockRpt.blockedprocessreport.blockingprocess.process.lockMode;
-                rw[cBlkedProcRptFromXML.Blked_SchedulerId] = blockRpt.blockedprocessreport.blockingprocess.process.schedulerid;
-                rw[cBlkedProcRptFromXML.Blked_KPID] = blockRpt.blockedprocessreport.blockingprocess.process.kpid;
-                rw[cBlkedProcRptFromXML.Blked_Status] = blockRpt.blockedprocessreport.blockingprocess.process.status;
-                rw[cBlkedProcRptFromXML.Blked_SPID] = blockRpt.blockedprocessreport.blockingprocess.process.spid;
-                rw[cBlkedProcRptFromXML.Blked_SBID] = blockRpt.blockedprocessreport.blockingprocess.process.sbid;
-                rw[cBlkedProcRptFromXML.Blked_ECID] = blockRpt.blockedprocessreport.blockingprocess.process.ecid;
-                rw[cBlkedProcRptFromXML.Blked_Priority] = blockRpt.blockedprocessreport.blockingprocess.process.priority;
-                rw[cBlkedProcRptFromXML.Blked_TranCount] = blockRpt.blockedprocessreport.blockingprocess.process.trancount;
-                rw[cBlkedProcRptFromXML.Blked_LastBatchStarted] = blockRpt.blockedprocessreport.blockingprocess.process.lastbatchstarted;
-                rw[cBlkedProcRptFromXML.Blked_LastBatchCompleted] = blockRpt.blockedprocessreport.blockingprocess.process.lastbatchcompleted;
-                rw[cBlkedProcRptFromXML.Blked_LastAttention] = blockRpt.blockedprocessreport.blockingprocess.process.lastattention;
-                rw[cBlkedProcRptFromXML.Blked_ClientApp] = blockRpt.blockedprocessreport.blockingprocess.process.clientapp;
-                rw[cBlkedProcRptFromXML.Blked_HostName] = blockRpt.blockedprocessreport.blockingprocess.process.hostname;
-                rw[cBlkedProcRptFromXML.Blked_HostPID] = blockRpt.blockedprocessreport.blockingprocess.process.hostpid;
-                rw[cBlkedProcRptFromXML.Blked_LoginName] = blockRpt.blockedprocessreport.blockingprocess.process.loginname;
-                rw[cBlkedProcRptFromXML.Blked_IsolationLevel] = blockRpt.blockedprocessreport.blockingprocess.process.isolationlevel;
-                rw[cBlkedProcRptFromXML.Blked_XactId] = blockRpt.blockedprocessreport.blockingprocess.process.xactid;
-                rw[cBlkedProcRptFromXML.Blked_CurrentDB] = blockRpt.blockedprocessreport.blockingprocess.process.currentdb;
-                rw[cBlkedProcRptFromXML.Blked_CurrentDBName] = blockRpt.blockedprocessreport.blockingprocess.process.currentdbname;
-                rw[cBlkedProcRptFromXML.Blked_LockTimeout] = blockRpt.blockedprocessreport.blockingprocess.process.lockTimeout;
-                rw[cBlkedProcRptFromXML.Blked_ClientOption1] = blockRpt.blockedprocessreport.blockingprocess.process.clientoption1;
-                rw[cBlkedProcRptFromXML.Blked_ClientOption2] = blockRpt.blockedprocessreport.blockingprocess.process.clientoption2;
-                rw[cBlkedProcRptFromXML.Blked_InputBuf] = blockRpt.blockedprocessreport.blockingprocess.process.inputbuf;
+                rw[cBlkedProcRptFromXML.Blked_ProcID] = blockRpt.blockedprocessreport.blockedprocess.process.id;
+                rw[cBlkedProcRptFromXML.Blked_TaskPriority] = blockRpt.blockedprocessreport.blockedprocess.process.taskpriority;
+                rw[cBlkedProcRptFromXML.Blked_LogUsed] = blockRpt.blockedprocessreport.blockedprocess.process.logused;
+                rw[cBlkedProcRptFromXML.Blked_WaitResource] = blockRpt.blockedprocessreport.blockedprocess.process.waitresource;
+                rw[cBlkedProcRptFromXML.Blked_WaitTime] = blockRpt.blockedprocessreport.blockedprocess.process.waittime;
+                rw[cBlkedProcRptFromXML.Blked_OwnerID] = blockRpt.blockedprocessreport.blockedprocess.process.ownerId;
+                rw[cBlkedProcRptFromXML.Blked_TransactionName] = blockRpt.blockedprocessreport.blockedprocess.process.transactionname;
+                rw[cBlkedProcRptFromXML.Blked_LastTranStarted] = blockRpt.blockedprocessreport.blockedprocess.process.lasttranstarted;
+                rw[cBlkedProcRptFromXML.Blked_XDES] = blockRpt.blockedprocessreport.blockedprocess.process.XDES;
+                rw[cBlkedProcRptFromXML.Blked_LockMode] = blockRpt.blockedprocessreport.blockedprocess.process.lockMode;
+                rw[cBlkedProcRptFromXML.Blked_SchedulerId] = blockRpt.blockedprocessreport.blockedprocess.process.schedulerid;
+                rw[cBlkedProcRptFromXML.Blked_KPID] = blockRpt.blockedprocessreport.blockedprocess.process.kpid;
+                rw[cBlkedProcRptFromXML.Blked_Status] = blockRpt.blockedprocessreport.blockedprocess.process.status;
+                rw[cBlkedProcRptFromXML.Blked_SPID] = blockRpt.blockedprocessreport.blockedprocess.process.spid;
+                rw[cBlkedProcRptFromXML.Blked_SBID] = blockRpt.blockedprocessreport.blockedprocess.process.sbid;
+                rw[cBlkedProcRptFromXML.Blked_ECID] = blockRpt.blockedprocessreport.blockedprocess.process.ecid;
+                rw[cBlkedProcRptFromXML.Blked_Priority] = blockRpt.blockedprocessreport.blockedprocess.process.priority;
+                rw[cBlkedProcRptFromXML.Blked_TranCount] = blockRpt.blockedprocessreport.blockedprocess.process.trancount;
+                rw[cBlkedProcRptFromXML.Blked_LastBatchStarted] = blockRpt.blockedprocessreport.blockedprocess.process.lastbatchstarted;
+                rw[cBlkedProcRptFromXML.Blked_LastBatchCompleted] = blockRpt.blockedprocessreport.blockedprocess.process.lastbatchcompleted;
+                rw[cBlkedProcRptFromXML.Blked_LastAttention] = blockRpt.blockedprocessreport.blockedprocess.process.lastattention;
+                rw[cBlkedProcRptFromXML.Blked_ClientApp] = blockRpt.blockedprocessreport.blockedprocess.process.clientapp;
+                rw[cBlkedProcRptFromXML.Blked_HostName] = blockRpt.blockedprocessreport.blockedprocess.process.hostname;
+                rw[cBlkedProcRptFromXML.Blked_HostPID] = blockRpt.blockedprocessreport.blockedprocess.process.hostpid;
+                rw[cBlkedProcRptFromXML.Blked_LoginName] = blockRpt.blockedprocessreport.blockedprocess.process.loginname;
+                rw[cBlkedProcRptFromXML.Blked_IsolationLevel] = blockRpt.blockedprocessreport.blockedprocess.process.isolationlevel;
+                rw[cBlkedProcRptFromXML.Blked_XactId] = blockRpt.blockedprocessreport.blockedprocess.process.xactid;
+                rw[cBlkedProcRptFromXML.Blked_CurrentDB] = blockRpt.blockedprocessreport.blockedprocess.process.currentdb;
+                rw[cBlkedProcRptFromXML.Blked_CurrentDBName] = blockRpt.blockedprocessreport.blockedprocess.process.currentdbname;
+                rw[cBlkedProcRptFromXML.Blked_LockTimeout] = blockRpt.blockedprocessreport.blockedprocess.process.lockTimeout;
+                rw[cBlkedProcRptFromXML.Blked_ClientOption1] = blockRpt.blockedprocessreport.blockedprocess.process.clientoption1;
+                rw[cBlkedProcRptFromXML.Blked_ClientOption2] = blockRpt.blockedprocessreport.blockedprocess.process.clientoption2;
+                rw[cBlkedProcRptFromXML.Blked_InputBuf] = blockRpt.blockedprocessreport.blockedprocess.process.inputbuf;
 
-                rw[cBlkProcRptFromXML.Blking_ProcID] = blockRpt.blockedprocessreport.blockedprocess.process.id;
-                rw[cBlkProcRptFromXML.Blking_TaskPriority] = blockRpt.blockedprocessreport.blockedprocess.process.taskpriority;
-                rw[cBlkProcRptFromXML.Blking_LogUsed] = blockRpt.blockedprocessreport.blockedprocess.process.logused;
-                rw[cBlkProcRptFromXML.Blking_WaitResource] = blockRpt.blockedprocessreport.blockedprocess.process.waitresource;
-                rw[cBlkProcRptFromXML.Blking_WaitTime] = blockRpt.blockedprocessreport.blockedprocess.process.waittime;
-                rw[cBlkProcRptFromXML.Blking_OwnerID] = blockRpt.blockedprocessreport.blockedprocess.process.ownerId;
-                rw[cBlkProcRptFromXML.Blking_TransactionName] = blockRpt.blockedprocessreport.blockedprocess.process.transactionname;
-                // This slot is filled from lastbatchstarted, the same source as
-                // Blking_LastBatchStarted below.
-                rw[cBlkProcRptFromXML.Blking_LastTranStarted] = blockRpt.blockedprocessreport.blockedprocess.process.lastbatchstarted;
-                rw[cBlkProcRptFromXML.Blking_XDES] = blockRpt.blockedprocessreport.blockedprocess.process.XDES;
-                rw[cBlkProcRptFromXML.Blking_LockMode] = blockRpt.blockedprocessreport.blockedprocess.process.lockMode;
-                rw[cBlkProcRptFromXML.Blking_SchedulerId] = blockRpt.blockedprocessreport.blockedprocess.process.schedulerid;
-                rw[cBlkProcRptFromXML.Blking_KPID] = blockRpt.blockedprocessreport.blockedprocess.process.kpid;
-                rw[cBlkProcRptFromXML.Blking_Status] = blockRpt.blockedprocessreport.blockedprocess.process.status;
-                rw[cBlkProcRptFromXML.Blking_SPID] = blockRpt.blockedprocessreport.blockedprocess.process.spid;
-                rw[cBlkProcRptFromXML.Blking_SBID] = blockRpt.blockedprocessreport.blockedprocess.process.sbid;
-                rw[cBlkProcRptFromXML.Blking_ECID] = blockRpt.blockedprocessreport.blockedprocess.process.ecid;
-                rw[cBlkProcRptFromXML.Blking_Priority] = blockRpt.blockedprocessreport.blockedprocess.process.priority;
-                rw[cBlkProcRptFromXML.Blking_TranCount] = blockRpt.blockedprocessreport.blockedprocess.process.trancount;
-                rw[cBlkProcRptFromXML.Blking_LastBatchStarted] = blockRpt.blockedprocessreport.blockedprocess.process.lastbatchstarted;
-                rw[cBlkProcRptFromXML.Blking_LastBatchCompleted] = blockRpt.blockedprocessreport.blockedprocess.process.lastbatchcompleted;
-                rw[cBlkProcRptFromXML.Blking_LastAttention] = blockRpt.blockedprocessreport.blockedprocess.process.lastattention;
-                rw[cBlkProcRptFromXML.Blking_ClientApp] = blockRpt.blockedprocessreport.blockedprocess.process.clientapp;
-                rw[cBlkProcRptFromXML.Blking_HostName] = blockRpt.blockedprocessreport.blockedprocess.process.hostname;
-                rw[cBlkProcRptFromXML.Blking_HostPID] = blockRpt.blockedprocessreport.blockedprocess.process.hostpid;
-                rw[cBlkProcRptFromXML.Blking_LoginName] = blockRpt.blockedprocessreport.blockedprocess.process.loginname;
-                rw[cBlkProcRptFromXML.Blking_IsolationLevel] = blockRpt.blockedprocessreport.blockedprocess.process.isolationlevel;
-                rw[cBlkProcRptFromXML.Blking_XactId] = blockRpt.blockedprocessreport.blockedprocess.process.xactid;
-                rw[cBlkProcRptFromXML.Blking_CurrentDB] = blockRpt.blockedprocessreport.blockedprocess.process.currentdb;
-                rw[cBlkProcRptFromXML.Blking_CurrentDBName] = blockRpt.blockedprocessreport.blockedprocess.process.currentdbname;
-                rw[cBlkProcRptFromXML.Blking_LockTimeout] = blockRpt.blockedprocessreport.blockedprocess.process.lockTimeout;
-                rw[cBlkProcRptFromXML.Blking_ClientOption1] = blockRpt.blockedprocessreport.blockedprocess.process.clientoption1;
-                rw[cBlkProcRptFromXML.Blking_ClientOption2] = blockRpt.blockedprocessreport.blockedprocess.process.clientoption2;
-                rw[cBlkProcRptFromXML.Blking_InputBuf] = blockRpt.blockedprocessreport.blockedprocess.process.inputbuf;
+                rw[cBlkProcRptFromXML.Blking_ProcID] = blockRpt.blockedprocessreport.blockingprocess.process.id;
+                rw[cBlkProcRptFromXML.Blking_TaskPriority] = blockRpt.blockedprocessreport.blockingprocess.process.taskpriority;
+                rw[cBlkProcRptFromXML.Blking_LogUsed] = blockRpt.blockedprocessreport.blockingprocess.process.logused;
+                rw[cBlkProcRptFromXML.Blking_WaitResource] = blockRpt.blockedprocessreport.blockingprocess.process.waitresource;
+                rw[cBlkProcRptFromXML.Blking_WaitTime] = blockRpt.blockedprocessreport.blockingprocess.process.waittime;
+                rw[cBlkProcRptFromXML.Blking_OwnerID] = blockRpt.blockedprocessreport.blockingprocess.process.ownerId;
+                rw[cBlkProcRptFromXML.Blking_TransactionName] = blockRpt.blockedprocessreport.blockingprocess.process.transactionname;
+                rw[cBlkProcRptFromXML.Blking_LastTranStarted] = blockRpt.blockedprocessreport.blockingprocess.process.lasttranstarted;
+                rw[cBlkProcRptFromXML.Blking_XDES] = blockRpt.blockedprocessreport.blockingprocess.process.XDES;
+                rw[cBlkProcRptFromXML.Blking_LockMode] = blockRpt.blockedprocessreport.blockingprocess.process.lockMode;
+                rw[cBlkProcRptFromXML.Blking_SchedulerId] = blockRpt.blockedprocessreport.blockingprocess.process.schedulerid;
+                rw[cBlkProcRptFromXML.Blking_KPID] = blockRpt.blockedprocessreport.blockingprocess.process.kpid;
+                rw[cBlkProcRptFromXML.Blking_Status] = blockRpt.blockedprocessreport.blockingprocess.process.status;
+                rw[cBlkProcRptFromXML.Blking_SPID] = blockRpt.blockedprocessreport.blockingprocess.process.spid;
+                rw[cBlkProcRptFromXML.Blking_SBID] = blockRpt.blockedprocessreport.blockingprocess.process.sbid;
+                rw[cBlkProcRptFromXML.Blking_ECID] = blockRpt.blockedprocessreport.blockingprocess.process.ecid;
+                rw[cBlkProcRptFromXML.Blking_Priority] = blockRpt.blockedprocessreport.blockingprocess.process.priority;
+                rw[cBlkProcRptFromXML.Blking_TranCount] = blockRpt.blockedprocessreport.blockingprocess.process.trancount;
+                rw[cBlkProcRptFromXML.Blking_LastBatchStarted] = blockRpt.blockedprocessreport.blockingprocess.process.lastbatchstarted;
+                rw[cBlkProcRptFromXML.Blking_LastBatchCompleted] = blockRpt.blockedprocessreport.blockingprocess.process.lastbatchcompleted;
+                rw[cBlkProcRptFromXML.Blking_LastAttention] = blockRpt.blockedprocessreport.blockingprocess.process.lastattention;
+                rw[cBlkProcRptFromXML.Blking_ClientApp] = blockRpt.blockedprocessreport.blockingprocess.process.clientapp;
+                rw[cBlkProcRptFromXML.Blking_HostName] = blockRpt.blockedprocessreport.blockingprocess.process.hostname;
+                rw[cBlkProcRptFromXML.Blking_HostPID] = blockRpt.blockedprocessreport.blockingprocess.process.hostpid;
+                rw[cBlkProcRptFromXML.Blking_LoginName] = blockRpt.blockedprocessreport.blockingprocess.process.loginname;
+                rw[cBlkProcRptFromXML.Blking_IsolationLevel] = blockRpt.blockedprocessreport.blockingprocess.process.isolationlevel;
+                rw[cBlkProcRptFromXML.Blking_XactId] = blockRpt.blockedprocessreport.blockingprocess.process.xactid;
+                rw[cBlkProcRptFromXML.Blking_CurrentDB] = blockRpt.blockedprocessreport.blockingprocess.process.currentdb;
+                rw[cBlkProcRptFromXML.Blking_CurrentDBName] = blockRpt.blockedprocessreport.blockingprocess.process.currentdbname;
+                rw[cBlkProcRptFromXML.Blking_LockTimeout] = blockRpt.blockedprocessreport.blockingprocess.process.lockTimeout;
+                rw[cBlkProcRptFromXML.Blking_ClientOption1] = blockRpt.blockedprocessreport.blockingprocess.process.clientoption1;
+                rw[cBlkProcRptFromXML.Blking_ClientOption2] = blockRpt.blockedprocessreport.blockingprocess.process.clientoption2;
+                rw[cBlkProcRptFromXML.Blking_InputBuf] = blockRpt.blockedprocessreport.blockingprocess.process.inputbuf;
 
                 // The monitor loop is per report, so it is written once alongside both processes.
                 rw[cBlkProcRptFromXML.Blked_MonitorLoop] = blockRpt.blockedprocessreport.monitorLoop;
@@ -515,8 +510,8 @@ namespace TelteFen.Tools.PerfCollector
                 rtnDT.Columns.Add(cRPCCompleted.connection_reset_option);
                 rtnDT.Columns.Add(cRPCCompleted.object_name);
                 rtnDT.Columns.Add(cRPCCompleted.statement);
-                // data_stream, output_parameters, server_principal_sid, plan_handle and UUID are
-                // declared but not assigned below, so they stay DBNull.
+                // data_stream, output_parameters, server_principal_sid and UUID are declared but
+                // not assigned below, so they stay DBNull.
                 rtnDT.Columns.Add(cRPCCompleted.data_stream);
                 rtnDT.Columns.Add(cRPCCompleted.output_parameters);
                 rtnDT.Columns.Add(cRPCCompleted.username);
@@ -555,6 +550,7 @@ namespace TelteFen.Tools.PerfCollector
                 newRow[cRPCCompleted.session_id] = rpc.Actions.session_id;
                 newRow[cRPCCompleted.server_instance_name] = rpc.Actions.server_instance_name;
                 newRow[cRPCCompleted.request_id] = rpc.Actions.request_id;
+                newRow[cRPCCompleted.plan_handle] = rpc.Actions.plan_handle;
                 newRow[cRPCCompleted.nt_username] = rpc.Actions.nt_username;
                 newRow[cColumnDefinition.Col_Database_Name] = rpc.Actions.database_name;
                 newRow[cColumnDefinition.Col_Database_ID] = rpc.Actions.database_id;
@@ -725,7 +721,6 @@ namespace TelteFen.Tools.PerfCollector
                 rtnDT.Columns.Add(cSPStatementCompleted.offset);
                 rtnDT.Columns.Add(cSPStatementCompleted.offset_end);
                 rtnDT.Columns.Add(cSPStatementCompleted.object_name);
-                // The statement column is declared but not assigned in this overload.
                 rtnDT.Columns.Add(cSPStatementCompleted.statement);
                 rtnDT.Columns.Add(cSPStatementCompleted.username);
                 rtnDT.Columns.Add(cSPStatementCompleted.sql_text);
@@ -767,6 +762,7 @@ namespace TelteFen.Tools.PerfCollector
                 newRow[cSPStatementCompleted.offset] = sp.Fields.offset;
                 newRow[cSPStatementCompleted.offset_end] = sp.Fields.offset_end;
                 newRow[cSPStatementCompleted.object_name] = sp.Fields.object_name;
+                newRow[cSPStatementCompleted.statement] = sp.Fields.statement;
                 newRow[cSPStatementCompleted.username] = sp.Actions.username;
                 newRow[cSPStatementCompleted.sql_text] = sp.Actions.sql_text;
                 newRow[cSPStatementCompleted.session_id] = sp.Actions.session_id;
