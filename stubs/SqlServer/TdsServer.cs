@@ -241,6 +241,15 @@ public sealed class TdsServer : IDisposable
             Write(Encoding.Unicode.GetBytes(text));
         }
 
+        // A token whose body is preceded by its length.
+        void WithLength(byte token, TokenWriter body)
+        {
+            var bytes = body.ToArray();
+            Write(token);
+            Write((ushort)bytes.Length);
+            Write(bytes);
+        }
+
         public void LoginAck()
         {
             var body = new TokenWriter();
@@ -248,9 +257,7 @@ public sealed class TdsServer : IDisposable
             body.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 }); // TDS 7.4
             body.BVarChar("SQL Server stand-in");
             body.Write(new byte[] { 16, 0, 0, 0 });
-            Write(LoginAckToken);
-            Write((ushort)body.ToArray().Length);
-            Write(body.ToArray());
+            WithLength(LoginAckToken, body);
         }
 
         public void Error(string message)
@@ -263,9 +270,7 @@ public sealed class TdsServer : IDisposable
             body.BVarChar("SQL Server stand-in");
             body.BVarChar("");
             body.Write(1); // line
-            Write(ErrorToken);
-            Write((ushort)body.ToArray().Length);
-            Write(body.ToArray());
+            WithLength(ErrorToken, body);
         }
 
         public void Done(int status, long rows)
