@@ -679,8 +679,9 @@ namespace TelteFen.Tools
                     sb.Append(" ], ");
                 }
             }
-            // Trims the trailing ", " left by the last child, so the object closes cleanly.
-            sb.Remove(sb.Length - 2, 2);
+            // Trims the trailing ", " left by the last child, if there is one, so the object
+            // closes cleanly.
+            if (childNodeNames.Count > 0) { sb.Remove(sb.Length - 2, 2); }
             sb.Append(" }");
         }
 

@@ -15,6 +15,7 @@ namespace TelteFen.Tools.Tests
 
             Assert.Equal(expected, Util.XmlToJSON(xml));
             Assert.Equal(expected, Util.XmlToJSON(doc));
+            Assert.Equal("""{"a": { }}""", Util.XmlToJSON("<a/>"));
         }
 
         [Fact]
