@@ -290,7 +290,7 @@ namespace TelteFen.Tools
         /// </remarks>
         public static string GetCurrentDomainPath()
         {
-            DirectoryEntry de = new DirectoryEntry("DC=corp,DC=example");
+            DirectoryEntry de = new DirectoryEntry("LDAP://RootDSE");
             // Reads the directory's default naming context and turns it into a full LDAP path.
             return "LDAP://" + de.Properties["defaultNamingContext"][0].ToString();
         }
