@@ -233,8 +233,11 @@ namespace TelteFen.Tools
             int result = -1;
             if (string.IsNullOrWhiteSpace(Segment)) { Segment = Caller; }
             if (!string.IsNullOrWhiteSpace(Instance)) { Segment = Segment + ">" + Instance; }
-            // This read does not take the lock that ErrorCounter uses.
-            if (ErrorCountListing.ContainsKey(Segment)) { result = ErrorCountListing[Segment]; }
+            // The read takes the same lock that ErrorCounter uses.
+            lock (ErrorCountListing)
+            {
+                if (ErrorCountListing.ContainsKey(Segment)) { result = ErrorCountListing[Segment]; }
+            }
             return result;
 
         }
@@ -513,9 +516,9 @@ namespace TelteFen.Tools
             string resourcePath = path;
             // The path is a manifest resource name, such as "Namespace.Folder.file.json", not a
             // path on disk. The content is read as UTF-8.
-            Stream stmResourceStream = Assembly.GetEntryAssembly().GetManifestResourceStream(resourcePath);
+            using Stream stmResourceStream = Assembly.GetEntryAssembly().GetManifestResourceStream(resourcePath);
             stmResourceStream.Position = 0;
-            StreamReader reader = new StreamReader(stmResourceStream, Encoding.UTF8);
+            using StreamReader reader = new StreamReader(stmResourceStream, Encoding.UTF8);
 
             string jsonData = reader.ReadToEnd();
             return jsonData;
