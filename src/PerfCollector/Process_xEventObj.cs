@@ -33,13 +33,13 @@ namespace TelteFen.Tools.PerfCollector
             // schema.
             if (!idt.HasRows()) return rtnDT;
 
-            var dt = new ServerConfiguration();
+            var serverConfig = new ServerConfiguration();
             
            
             // Starts as the Unsupported marker, so the payload column holds that marker if no row
             // ever overwrites it.
-            var x = cColumnDefinition.Unsupported;
-            var dt2 = DateTime.MinValue;
+            var payload = cColumnDefinition.Unsupported;
+            var captureDate = DateTime.MinValue;
             // Every pass overwrites the same variables, so only the last row's values reach the
             // output.
             foreach (DataRow rw in idt.Rows)
@@ -47,10 +47,10 @@ namespace TelteFen.Tools.PerfCollector
                 // The session configuration and capture time are parsed but never written to this
                 // table. A malformed value still throws here, because this loop is outside the
                 // try.
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
-                x = rw[cColumnDefinition.xEventjson].ToString();
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                payload = rw[cColumnDefinition.xEventjson].ToString();
                 
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
           
@@ -61,7 +61,7 @@ namespace TelteFen.Tools.PerfCollector
 
                 var newRow = rtnDT.NewRow();
                 
-                newRow[cColumnDefinition.Prop_XMLResults] = x;
+                newRow[cColumnDefinition.Prop_XMLResults] = payload;
                 
                 rtnDT.Rows.Add(newRow);
             }
@@ -153,8 +153,8 @@ namespace TelteFen.Tools.PerfCollector
                 rtnDT.Columns.Add(cBlkProcRptFromXML.Blking_ClientOption2);
                 rtnDT.Columns.Add(cBlkProcRptFromXML.Blking_InputBuf);
 
-                // These trailing columns are declared but never filled below, so they stay DBNull
-                // in the row.
+                // Apart from the monitor loop, these trailing columns are declared but never filled
+                // below, so they stay DBNull in the row.
                 rtnDT.Columns.Add(cBlkProcRptFromXML.Blked_MonitorLoop);
                 rtnDT.Columns.Add(cWaitCompleted.duration);
                 rtnDT.Columns.Add(cColumnDefinition.Col_Database_ID);
@@ -267,23 +267,23 @@ namespace TelteFen.Tools.PerfCollector
             // JSON deserializes to null would still leave it null.
             var err = new ErrorReport.ErrorReport();
 
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             // Only the last row's session, event and capture time survive this loop.
             foreach (DataRow rw in idt.Rows)
             {
                 // Parsing happens outside the try, so bad JSON or a bad date throws to the caller
                 // instead of giving an empty table.
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 err = JsonConvert.DeserializeObject<ErrorReport.ErrorReport>(rw[cColumnDefinition.xEventjson].ToString());
                 // ToString and then Convert.ToDateTime parses with the current culture, so the
                 // stored text must match that culture's date format.
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
             // Runs before the try. A null payload from deserialization throws a
             // NullReferenceException to the caller.
-            err.SQLServerName = dt.SQLServerName;
+            err.SQLServerName = serverConfig.SQLServerName;
 
 
             // Declaring the columns inside the try means a failure partway returns a table with
@@ -321,9 +321,9 @@ namespace TelteFen.Tools.PerfCollector
 
                 var newRow = rtnDT.NewRow();
 
-                // dt2 stays DateTime.MinValue only if the loop never ran, and the HasRows guard
+                // captureDate stays DateTime.MinValue only if the loop never ran, and the HasRows guard
                 // above prevents that.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = err.SQLServerName;
                 
                 // Fields holds the event's own data and Actions holds the session context SQL
@@ -372,18 +372,18 @@ namespace TelteFen.Tools.PerfCollector
             // A non-null default, so an empty loop cannot leave fq null.
             var fq = new FailingQueriesReport();
 
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             // Only the last input row is kept.
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 fq = JsonConvert.DeserializeObject<FailingQueriesReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
             // The server name comes from the session JSON, not from the event payload.
-            fq.SQLServerName = dt.SQLServerName;
+            fq.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -426,7 +426,7 @@ namespace TelteFen.Tools.PerfCollector
 
                 var newRow = rtnDT.NewRow();
 
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = fq.SQLServerName;
 
                 // DataRow stores these values as objects in untyped columns, so they go in as
@@ -475,10 +475,10 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
             if (!idt.HasRows()) return rtnDT;
 
-            // Default instances keep rpc and dt non-null if the loop does not run.
+            // Default instances keep rpc and serverConfig non-null if the loop does not run.
             var rpc = new RPCCompletedReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
 
             try
             {
@@ -487,14 +487,14 @@ namespace TelteFen.Tools.PerfCollector
                 // rethrown like any other error.
                 foreach (DataRow rw in idt.Rows)
                 {
-                    dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                    serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                     rpc = JsonConvert.DeserializeObject<RPCCompletedReport>(rw[cColumnDefinition.xEventjson].ToString());
-                    dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                    captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
                 }
 
                 // A row whose event JSON deserializes to null makes this throw, and the catch
                 // wraps it.
-                rpc.SQLServerName = dt.SQLServerName;
+                rpc.SQLServerName = serverConfig.SQLServerName;
 
                 rtnDT.Columns.Add(cColumnDefinition.CaptureDateTime);
                 rtnDT.Columns.Add(cColumnDefinition.SQLServerName);
@@ -532,7 +532,7 @@ namespace TelteFen.Tools.PerfCollector
                 var newRow = rtnDT.NewRow();
 
                 // Capture time comes from the last input row.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = rpc.SQLServerName;
                 
                 newRow[cRPCCompleted.cpuTime] = rpc.Fields.cpu_time;
@@ -564,10 +564,10 @@ namespace TelteFen.Tools.PerfCollector
             catch (Exception ex) 
             {
                 // The original exception is kept as the inner exception. The message appends the
-                // server name, using ?. so a null dt adds nothing.
+                // server name, using ?. so a null serverConfig adds nothing.
                 throw new InvalidOperationException(
                 cColumnDefinition.error_MetricRPCCompleted
-                + dt?.SQLServerName ,ex);
+                + serverConfig?.SQLServerName ,ex);
             }
 
             return rtnDT;
@@ -585,11 +585,11 @@ namespace TelteFen.Tools.PerfCollector
             var rpc = JsonConvert.DeserializeObject<RPCCompletedReport>(xEventJson) ?? new RPCCompletedReport();
             // With the fallback, a missing server configuration gives the default instance's
             // SQLServerName.
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // A default report from the ?? fallback may have null Fields or Actions. The first
             // access below then lands in the catch and the table comes back with no row.
-            rpc.SQLServerName = dt.SQLServerName;
+            rpc.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -681,18 +681,18 @@ namespace TelteFen.Tools.PerfCollector
 
             // Non-null defaults for the case where the loop body never assigns.
             var sp = new SPStatementCompletedReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 sp = JsonConvert.DeserializeObject<SPStatementCompletedReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
             // Sets the server name on the payload before any column exists. A null payload throws
             // here, outside the try.
-            sp.SQLServerName = dt.SQLServerName;
+            sp.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -741,8 +741,8 @@ namespace TelteFen.Tools.PerfCollector
                 
                 var newRow = rtnDT.NewRow();
                 
-                // dt2 holds the last row's parsed capture time.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                // captureDate holds the last row's parsed capture time.
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = sp.SQLServerName;
                 
                 newRow[cSPStatementCompleted.psourceDatabase_id] = sp.Fields.source_database_id;
@@ -797,10 +797,10 @@ namespace TelteFen.Tools.PerfCollector
             // Null JSON falls back to an empty report. Malformed JSON throws to the caller before
             // any table is built.
             var sp = JsonConvert.DeserializeObject<SPStatementCompletedReport>(xEventJson) ?? new SPStatementCompletedReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name always comes from sServerJson, whatever the event payload carries.
-            sp.SQLServerName = dt.SQLServerName;
+            sp.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -916,17 +916,17 @@ namespace TelteFen.Tools.PerfCollector
 
             // Default instances avoid nulls when no row assigns them.
             var sq = new SQLBatchCompletedReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 sq = JsonConvert.DeserializeObject<SQLBatchCompletedReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
             // A payload that deserializes to null throws here, outside the try.
-            sq.SQLServerName = dt.SQLServerName;
+            sq.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -964,7 +964,7 @@ namespace TelteFen.Tools.PerfCollector
                 var newRow = rtnDT.NewRow();
                 
                 // The capture time comes from the input row, not from the event.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = sq.SQLServerName;
                 
                 newRow[cSQLBatchCompleted.cpuTime] = sq.Fields.cpu_time;
@@ -1008,11 +1008,11 @@ namespace TelteFen.Tools.PerfCollector
 
             // ?? only catches a null result. A parse error is not caught and propagates.
             var sq = JsonConvert.DeserializeObject<SQLBatchCompletedReport>(xEventJson) ?? new SQLBatchCompletedReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name is copied from the configuration JSON onto the report before the
             // table is built.
-            sq.SQLServerName = dt.SQLServerName;
+            sq.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1098,19 +1098,19 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
             if (!idt.HasRows()) return rtnDT;
 
-            // Non-null starting values for sq and dt.
+            // Non-null starting values for sq and serverConfig.
             var sq = new SQLStatementCompletedReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 sq = JsonConvert.DeserializeObject<SQLStatementCompletedReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
             // A null event payload throws here, outside the try.
-            sq.SQLServerName = dt.SQLServerName;
+            sq.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -1155,8 +1155,8 @@ namespace TelteFen.Tools.PerfCollector
                 
                 var newRow = rtnDT.NewRow();
                 
-                // dt2 comes from the last row's CaptureDateTime, parsed with the current culture.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                // captureDate comes from the last row's CaptureDateTime, parsed with the current culture.
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = sq.SQLServerName;
                 
                 newRow[cSQLStatementCompleted.cpuTime] = sq.Fields.cpu_time;
@@ -1205,9 +1205,9 @@ namespace TelteFen.Tools.PerfCollector
             // Only a null deserialization result is replaced with a default. Malformed JSON throws
             // before the try.
             var sq = JsonConvert.DeserializeObject<SQLStatementCompletedReport>(xEventJson) ?? new SQLStatementCompletedReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
-            sq.SQLServerName = dt.SQLServerName;
+            sq.SQLServerName = serverConfig.SQLServerName;
             
             try
             {
@@ -1305,18 +1305,18 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
             if (!idt.HasRows()) return rtnDT;
 
-            var dt = new ServerConfiguration();
+            var serverConfig = new ServerConfiguration();
             // Holds the Unsupported marker until a row replaces it with that row's payload text.
-            var unsupported = cColumnDefinition.Unsupported;
-            var dt2 = DateTime.MinValue;
+            var payload = cColumnDefinition.Unsupported;
+            var captureDate = DateTime.MinValue;
             // Only the last row's payload and capture time survive the loop.
             foreach (DataRow rw in idt.Rows)
             {
                 // The configuration is parsed, so bad session JSON throws here, but its value is
                 // never used.
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
-                unsupported = rw[cColumnDefinition.xEventjson].ToString();
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                payload = rw[cColumnDefinition.xEventjson].ToString();
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
 
            
@@ -1327,8 +1327,8 @@ namespace TelteFen.Tools.PerfCollector
                 rtnDT.Columns.Add(cColumnDefinition.Prop_XMLResults);
                 rtnDT.Columns.Add(cColumnDefinition.CaptureDateTime);
                 var newRow = rtnDT.NewRow();
-                newRow[cColumnDefinition.Prop_XMLResults] = unsupported;
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                newRow[cColumnDefinition.Prop_XMLResults] = payload;
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 rtnDT.Rows.Add(newRow);
             }
             catch (Exception ex) { }
@@ -1343,18 +1343,18 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
             if (!idt.HasRows()) return rtnDT;
 
-            // Default instances keep wc and dt non-null if nothing assigns them.
+            // Default instances keep wc and serverConfig non-null if nothing assigns them.
             var wc = new WaitCompletedReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 wc = JsonConvert.DeserializeObject<WaitCompletedReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
             // A payload that deserializes to null throws here, before the try.
-            wc.SQLServerName = dt.SQLServerName;
+            wc.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -1390,8 +1390,8 @@ namespace TelteFen.Tools.PerfCollector
 
                 var newRow = rtnDT.NewRow();
 
-                // dt2 holds the capture time of the last input row.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                // captureDate holds the capture time of the last input row.
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = wc.SQLServerName;
                 
                 newRow[cWaitCompleted.waitType] = wc.Fields.wait_type;
@@ -1433,10 +1433,10 @@ namespace TelteFen.Tools.PerfCollector
 
             // Null JSON gives an empty report. Malformed JSON propagates before the try.
             var wc = JsonConvert.DeserializeObject<WaitCompletedReport>(xEventJson) ?? new WaitCompletedReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name always comes from the configuration JSON.
-            wc.SQLServerName = dt.SQLServerName;
+            wc.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1508,17 +1508,17 @@ namespace TelteFen.Tools.PerfCollector
 
             // The variable is named wc but holds a WaitInfoReport, not a wait-completed report.
             var wc = new WaitInfoReport();
-            var dt = new ServerConfiguration();
-            var dt2 = DateTime.MinValue;
+            var serverConfig = new ServerConfiguration();
+            var captureDate = DateTime.MinValue;
             // Only the last input row is kept.
             foreach (DataRow rw in idt.Rows)
             {
-                dt = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
+                serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(rw[cColumnDefinition.xEvent_Session].ToString());
                 wc = JsonConvert.DeserializeObject<WaitInfoReport>(rw[cColumnDefinition.xEventjson].ToString());
-                dt2 = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
+                captureDate = Convert.ToDateTime(rw[cColumnDefinition.CaptureDateTime].ToString());
             }
             // A payload that deserializes to null throws here, outside the try.
-            wc.SQLServerName = dt.SQLServerName;
+            wc.SQLServerName = serverConfig.SQLServerName;
 
 
             try
@@ -1553,8 +1553,8 @@ namespace TelteFen.Tools.PerfCollector
 
                 var newRow = rtnDT.NewRow();
 
-                // dt2 is the last row's parsed capture time.
-                newRow[cColumnDefinition.CaptureDateTime] = dt2;
+                // captureDate is the last row's parsed capture time.
+                newRow[cColumnDefinition.CaptureDateTime] = captureDate;
                 newRow[cColumnDefinition.SQLServerName] = wc.SQLServerName;
                 
                 newRow[cWaitCompleted.waitType] = wc.Fields.wait_type;
@@ -1593,10 +1593,10 @@ namespace TelteFen.Tools.PerfCollector
 
             // Null JSON falls back to an empty report. Malformed JSON throws before the try.
             var wc = JsonConvert.DeserializeObject<WaitInfoReport>(xEventJson) ?? new WaitInfoReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name is copied from sServerJson.
-            wc.SQLServerName = dt.SQLServerName;
+            wc.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1666,11 +1666,11 @@ namespace TelteFen.Tools.PerfCollector
 
             // The payload is deserialized only so SQLServerName can be set on it. The stored
             // column uses the original string.
-            var wc = JsonConvert.DeserializeObject<TelteFen.Tools.PerfCollector.ServerMemoryChange.ServerMemoryChangeReport>(xEventJson) ?? new TelteFen.Tools.PerfCollector.ServerMemoryChange.ServerMemoryChangeReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var memoryChange = JsonConvert.DeserializeObject<TelteFen.Tools.PerfCollector.ServerMemoryChange.ServerMemoryChangeReport>(xEventJson) ?? new TelteFen.Tools.PerfCollector.ServerMemoryChange.ServerMemoryChangeReport();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name comes from the configuration JSON.
-            wc.SQLServerName = dt.SQLServerName;
+            memoryChange.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1681,9 +1681,9 @@ namespace TelteFen.Tools.PerfCollector
                 var newRow = rtnDT.NewRow();
 
                 newRow[cColumnDefinition.CaptureDateTime] = captureDate;
-                newRow[cColumnDefinition.SQLServerName] = wc.SQLServerName;
+                newRow[cColumnDefinition.SQLServerName] = memoryChange.SQLServerName;
                 
-                // The untouched input JSON is stored, not a re-serialized copy of wc.
+                // The untouched input JSON is stored, not a re-serialized copy of memoryChange.
                 newRow[cColumnDefinition.Prop_JSONResults] = xEventJson;
                 rtnDT.Rows.Add(newRow);
             }
@@ -1700,11 +1700,11 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
 
             // Null JSON gives an empty report. Malformed JSON throws before the try.
-            var wc = JsonConvert.DeserializeObject<AdditionalMemoryGrantReport>(xEventJson) ?? new AdditionalMemoryGrantReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var grant = JsonConvert.DeserializeObject<AdditionalMemoryGrantReport>(xEventJson) ?? new AdditionalMemoryGrantReport();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name comes from the configuration JSON.
-            wc.SQLServerName = dt.SQLServerName;
+            grant.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1727,15 +1727,15 @@ namespace TelteFen.Tools.PerfCollector
                 // A default report with null Actions makes the first Actions access fall into the
                 // catch, so the table returns without a row.
                 newRow[cColumnDefinition.CaptureDateTime] = captureDate;
-                newRow[cColumnDefinition.SQLServerName] = wc.SQLServerName;
-                newRow[cWaitCompleted.username] = wc.Actions.username;
-                newRow[cWaitCompleted.session_id] = wc.Actions.session_id;
-                newRow[cWaitCompleted.nt_username] = wc.Actions.nt_username;
-                newRow[cColumnDefinition.Col_Database_Name] = wc.Actions.database_name;
-                newRow[cColumnDefinition.Col_Database_ID] = wc.Actions.database_id;
-                newRow[cWaitCompleted.client_hostname] = wc.Actions.client_hostname;
-                newRow[cWaitCompleted.client_app_name] = wc.Actions.client_app_name;
-                newRow[cWaitCompleted.sql_text] = wc.Actions.sql_text;
+                newRow[cColumnDefinition.SQLServerName] = grant.SQLServerName;
+                newRow[cWaitCompleted.username] = grant.Actions.username;
+                newRow[cWaitCompleted.session_id] = grant.Actions.session_id;
+                newRow[cWaitCompleted.nt_username] = grant.Actions.nt_username;
+                newRow[cColumnDefinition.Col_Database_Name] = grant.Actions.database_name;
+                newRow[cColumnDefinition.Col_Database_ID] = grant.Actions.database_id;
+                newRow[cWaitCompleted.client_hostname] = grant.Actions.client_hostname;
+                newRow[cWaitCompleted.client_app_name] = grant.Actions.client_app_name;
+                newRow[cWaitCompleted.sql_text] = grant.Actions.sql_text;
 
                 // The full original JSON is stored so any fields not split out above can still be
                 // read from it.
@@ -1755,11 +1755,11 @@ namespace TelteFen.Tools.PerfCollector
             var rtnDT = new DataTable();
 
             // Null JSON falls back to a default report. Malformed JSON throws to the caller.
-            var wc = JsonConvert.DeserializeObject<QueryMemoryGrantUsageReport>(xEventJson) ?? new QueryMemoryGrantUsageReport();
-            var dt = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
+            var grantUsage = JsonConvert.DeserializeObject<QueryMemoryGrantUsageReport>(xEventJson) ?? new QueryMemoryGrantUsageReport();
+            var serverConfig = JsonConvert.DeserializeObject<ServerConfiguration>(sServerJson) ?? new ServerConfiguration();
 
             // The server name comes from the configuration JSON.
-            wc.SQLServerName = dt.SQLServerName;
+            grantUsage.SQLServerName = serverConfig.SQLServerName;
 
             try
             {
@@ -1796,27 +1796,27 @@ namespace TelteFen.Tools.PerfCollector
 
                 // The capture time comes from the caller.
                 newRow[cColumnDefinition.CaptureDateTime] = captureDate;
-                newRow[cColumnDefinition.SQLServerName] = wc.SQLServerName;
-                newRow[cQueryMemoryGrantUsage.dop] = wc.Fields.dop;
-                newRow[cQueryMemoryGrantUsage.granted_memory_kb] = wc.Fields.granted_memory_kb;
-                newRow[cQueryMemoryGrantUsage.granted_percent] = wc.Fields.granted_percent;
-                newRow[cQueryMemoryGrantUsage.ideal_memory_kb] = wc.Fields.ideal_memory_kb;
-                newRow[cQueryMemoryGrantUsage.usage_percent] = wc.Fields.usage_percent;
-                newRow[cQueryMemoryGrantUsage.used_memory_kb] = wc.Fields.used_memory_kb;
-                newRow[cWaitCompleted.query_hash] = wc.Actions.query_hash;
-                newRow[cWaitCompleted.query_plan_hash] = wc.Actions.query_plan_hash;
-                newRow[cWaitCompleted.session_id] = wc.Actions.session_id;
-                newRow[cColumnDefinition.Col_Database_ID] = wc.Actions.database_id;
-                newRow[cWaitCompleted.username] = wc.Actions.username;
-                newRow[cWaitCompleted.nt_username] = wc.Actions.nt_username;
-                newRow[cColumnDefinition.Col_Database_Name] = wc.Actions.database_name;
-                newRow[cWaitCompleted.client_hostname] = wc.Actions.client_hostname;
-                newRow[cWaitCompleted.client_app_name] = wc.Actions.client_app_name;
-                newRow[cWaitCompleted.server_instance_name] = wc.Actions.server_instance_name;
-                newRow[cWaitCompleted.request_id] = wc.Actions.request_id;
-                newRow[cWaitCompleted.plan_handle] = wc.Actions.plan_handle;
-                newRow[cWaitCompleted.sql_text] = wc.Actions.sql_text;
-                newRow[cWaitCompleted.collect_system_time] = wc.Actions.collect_system_time;
+                newRow[cColumnDefinition.SQLServerName] = grantUsage.SQLServerName;
+                newRow[cQueryMemoryGrantUsage.dop] = grantUsage.Fields.dop;
+                newRow[cQueryMemoryGrantUsage.granted_memory_kb] = grantUsage.Fields.granted_memory_kb;
+                newRow[cQueryMemoryGrantUsage.granted_percent] = grantUsage.Fields.granted_percent;
+                newRow[cQueryMemoryGrantUsage.ideal_memory_kb] = grantUsage.Fields.ideal_memory_kb;
+                newRow[cQueryMemoryGrantUsage.usage_percent] = grantUsage.Fields.usage_percent;
+                newRow[cQueryMemoryGrantUsage.used_memory_kb] = grantUsage.Fields.used_memory_kb;
+                newRow[cWaitCompleted.query_hash] = grantUsage.Actions.query_hash;
+                newRow[cWaitCompleted.query_plan_hash] = grantUsage.Actions.query_plan_hash;
+                newRow[cWaitCompleted.session_id] = grantUsage.Actions.session_id;
+                newRow[cColumnDefinition.Col_Database_ID] = grantUsage.Actions.database_id;
+                newRow[cWaitCompleted.username] = grantUsage.Actions.username;
+                newRow[cWaitCompleted.nt_username] = grantUsage.Actions.nt_username;
+                newRow[cColumnDefinition.Col_Database_Name] = grantUsage.Actions.database_name;
+                newRow[cWaitCompleted.client_hostname] = grantUsage.Actions.client_hostname;
+                newRow[cWaitCompleted.client_app_name] = grantUsage.Actions.client_app_name;
+                newRow[cWaitCompleted.server_instance_name] = grantUsage.Actions.server_instance_name;
+                newRow[cWaitCompleted.request_id] = grantUsage.Actions.request_id;
+                newRow[cWaitCompleted.plan_handle] = grantUsage.Actions.plan_handle;
+                newRow[cWaitCompleted.sql_text] = grantUsage.Actions.sql_text;
+                newRow[cWaitCompleted.collect_system_time] = grantUsage.Actions.collect_system_time;
 
                 // The raw event JSON is kept beside the split-out columns.
                 newRow[cColumnDefinition.Prop_JSONResults] = xEventJson;
