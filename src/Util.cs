@@ -40,11 +40,11 @@ namespace TelteFen.Tools
         /// <returns>True/False</returns>
         public static bool AccountInDomain(string userName)
         {
-            DirectorySearcher seracher = DomainSearcher(new DirectoryEntry(Util.GetCurrentDomainPath()));
-            seracher.Filter = "(SAMAccountName=" + EscapeLdapFilterValue(userName) + ")";
+            DirectorySearcher searcher = DomainSearcher(new DirectoryEntry(Util.GetCurrentDomainPath()));
+            searcher.Filter = "(SAMAccountName=" + EscapeLdapFilterValue(userName) + ")";
             // Returns true when any object matches the account name. No other attribute of the
             // account is read here.
-            return (seracher.FindOne() != null);
+            return (searcher.FindOne() != null);
         }
 
         private static string EscapeLdapFilterValue(string value)
@@ -93,7 +93,7 @@ namespace TelteFen.Tools
         /// <param name="TableName"></param>
         public static void BulkInsertDataTable(System.Data.DataTable dt, string TableName, string? PreQuery = null, string? Repo_ConnString = null, string? PostQuery = null)
         {
-            List<string> columnDatatype = new List<string>();
+            List<string> columnNames = new List<string>();
             try
             {
                 // The pre query runs on its own connection before the bulk copy connection is
@@ -115,10 +115,10 @@ namespace TelteFen.Tools
                         System.Data.DataColumn dc = dt.Columns[i];
                         // Columns are mapped by name, so the column order in the DataTable does
                         // not matter. Every name must still exist in the destination table.
-                        bc.ColumnMappings.Add(dc.ColumnName.ToString(), dc.ColumnName.ToString());
+                        bc.ColumnMappings.Add(dc.ColumnName, dc.ColumnName);
                         // The column names are collected only so they can be printed if the load
                         // fails.
-                        columnDatatype.Add(dc.ColumnName.ToString());
+                        columnNames.Add(dc.ColumnName);
                     }
 
                     bc.EnableStreaming = true;
@@ -137,7 +137,7 @@ namespace TelteFen.Tools
             catch (Exception ex)
             {
                 Console.WriteLine("has error for " + TableName);
-                foreach (var item in columnDatatype)
+                foreach (var item in columnNames)
                 {
                     Console.WriteLine(item);
                 }
@@ -503,7 +503,7 @@ namespace TelteFen.Tools
         public static int NegativeNumber(int num)
         {
             // Both 5 and -5 give -5. Math.Abs throws OverflowException for int.MinValue.
-            return num = ((Math.Abs(num)) * -1);
+            return Math.Abs(num) * -1;
         }
 
         /// <summary>
@@ -513,10 +513,9 @@ namespace TelteFen.Tools
         /// <returns>returns with content (string) of the file</returns>
         public static string ReadResourceFile(string path)
         {
-            string resourcePath = path;
             // The path is a manifest resource name, such as "Namespace.Folder.file.json", not a
             // path on disk. The content is read as UTF-8.
-            using Stream stmResourceStream = Assembly.GetEntryAssembly().GetManifestResourceStream(resourcePath);
+            using Stream stmResourceStream = Assembly.GetEntryAssembly().GetManifestResourceStream(path);
             stmResourceStream.Position = 0;
             using StreamReader reader = new StreamReader(stmResourceStream, Encoding.UTF8);
 
